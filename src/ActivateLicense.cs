@@ -36,6 +36,13 @@ public class ActivateLicense : MonoBehaviour {
         txtLicense.text = string.Empty + System.Guid.NewGuid();
     }
 
+    public void onVerifyLicenseButtonPressed()
+    {
+        Debug.Log("onVerifyLicenseButtonPressed");
+
+        StartCoroutine(PostDataToVerifyLicense());
+    }
+
     IEnumerator PostDataToVerifyLicense()
     {
         Debug.Log("PostDataToFreeLicense!");

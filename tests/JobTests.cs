@@ -166,4 +166,26 @@ public class JobTests : IDisposable {
         Assert.Equal(36, second.Length);
         Assert.NotEqual(first, second);
     }
+
+    [Theory]
+    [InlineData("ActivateLicense")]
+    [InlineData("Registration")]
+    public void VerifyLicenseButtonSendsTheRequest(string scene)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Player.Run(scene, "onVerifyLicenseButtonPressed");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        // Its URL is empty as written, so the request ends in the network error that the script logs.
+        Assert.Contains("PostDataToFreeLicense!", log.ToString());
+        Assert.Contains("Cannot send to the URL", log.ToString());
+        Assert.Empty(SceneManager.loadedScenes);
+    }
 }
