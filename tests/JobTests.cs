@@ -116,18 +116,9 @@ public class JobTests : IDisposable {
     }
 
     [Fact]
-    public void FreeLicenseStartSeedsTheProductKeys()
-    {
-        Player.Run("FreeLicense");
-        Assert.Equal("evdalix-utm-builder", PlayerPrefs.GetString("product_permalink"));
-        Assert.Equal("win", PlayerPrefs.GetString("platform"));
-        Assert.Equal("Evdalix UTM Builder", PlayerPrefs.GetString("product_name"));
-        Assert.Equal("1.0", PlayerPrefs.GetString("version"));
-    }
-
-    [Fact]
     public void FreeLicensePostsTheFormAsTypedAndRefusedStays()
     {
+        // The four product keys come from the PlayerPrefs that Start seeded.
         Player.Run("FreeLicense", "txtName=Ann Lee", "txtEmail=Ann@Example.COM", "onSubmitButtonPressed");
         var (path, form) = Assert.Single(server.received);
         Assert.Equal("/v1/generate-unity.php?token=YOUR_TOKEN_HERE", path);
