@@ -48,7 +48,7 @@ public class Email : MonoBehaviour {
 
         string url = "https://k.evdalix.example/v2/generate_otp.php";
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
         www.chunkedTransfer = false;
         yield return www.SendWebRequest();
         Debug.Log("Response:" + www.downloadHandler.text);

@@ -64,7 +64,7 @@ public class License : MonoBehaviour {
 
         string url = "https://k.evdalix.example/v2/instance_registration.php";
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
         www.chunkedTransfer = false;
         yield return www.SendWebRequest();
         Debug.Log("Response:" + www.downloadHandler.text);
@@ -119,7 +119,7 @@ public class License : MonoBehaviour {
 
         string url = "https://k.evdalix.example/v2/verify_token.php";
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
         www.chunkedTransfer = false;
         yield return www.SendWebRequest();
         Debug.Log("Response:" + www.downloadHandler.text);

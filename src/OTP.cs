@@ -49,7 +49,7 @@ public class OTP : MonoBehaviour {
 
         string url = "https://k.evdalix.example/v2/verify_otp.php";
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
         www.chunkedTransfer = false;
         yield return www.SendWebRequest();
         Debug.Log("Response:" + www.downloadHandler.text);

@@ -12,7 +12,7 @@ namespace UnityEngine.Networking
         public string text { get; internal set; } = "";
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
 
@@ -67,5 +67,9 @@ namespace UnityEngine.Networking
             }
             return this;
         }
+
+        // The engine frees the request's native buffers here; this stand-in holds none, as its HTTP answer is
+        // released within SendWebRequest.
+        public void Dispose() { }
     }
 }
